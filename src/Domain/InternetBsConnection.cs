@@ -29,11 +29,11 @@ internal sealed record InternetBsConnection(string ApiKey, string Password, Uri 
             return null;
         }
 
-        // Test mode selects the OTE host. The configured address has to match that host, not the
-        // live one.
+        // Test mode selects the test host. The configured address has to match that host, not the
+        // production one.
         var environment = connection.TestMode
-            ? InternetBsEnvironment.Ote
-            : InternetBsEnvironment.Live;
+            ? InternetBsEnvironment.Test
+            : InternetBsEnvironment.Production;
 
         return ResolveBase(connection.ApiUrl, environment) is { } baseUri
             ? new InternetBsConnection(accountName, apiKey, baseUri)

@@ -24,7 +24,7 @@ internal sealed record InternetBsDomainInfo(
     bool AutoRenew,
     bool Private,
     IReadOnlyList<string> Nameservers,
-    InternetBsRoleContacts Contacts,
+    InternetBsRoleContacts? Contacts,
     string? AuthCode)
 {
     /// <inheritdoc/>

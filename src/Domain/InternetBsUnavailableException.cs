@@ -3,7 +3,7 @@ using Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 /// Thrown when Internet.bs gives no usable answer and the result of the command is not known.
-internal sealed class InternetBsUnavailableException(string command, InternetBsUnavailableKind kind, int? status) : Exception(Describe(command, status))
+internal sealed class InternetBsUnavailableException(string command, InternetBsUnavailableKind kind, int? status = null) : Exception(Describe(command, status))
 {
     /// <summary>
     /// Callers can tell the cause apart without parsing the message.

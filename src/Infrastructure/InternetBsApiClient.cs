@@ -41,7 +41,7 @@ internal sealed class InternetBsApiClient(InternetBsHttp http, ILogger logger) :
         return failure is InternetBsFailure.InvalidRequest
             ? InternetBsReply<RegistrarAvailability>.Answered(new RegistrarAvailability(false)
               {
-                  Reason = RegistrarAvailabilityReason.DomainInvalid,
+                  Reason = RegistrarAvailabilityReason.InvalidDomain,
               })
             : InternetBsReply<RegistrarAvailability>.Refused(failure);
     }

@@ -53,7 +53,7 @@ internal static class InternetBsContactFields
     /// Blank values are left out rather than sent empty, so an unset Organization or Address2 adds
     /// no field; every value that is sent is trimmed.
     /// </summary>
-    private static void Add(List<KeyValuePair<string, string>> fields, string name, string value)
+    private static void Add(List<KeyValuePair<string, string>> fields, string name, string? value)
     {
         if (!string.IsNullOrWhiteSpace(value))
         {

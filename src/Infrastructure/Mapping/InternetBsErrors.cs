@@ -37,7 +37,7 @@ internal static class InternetBsErrors
             PermissionDenied => InternetBsFailure.NotHeld,
             NotAvailable => InternetBsFailure.DomainUnavailable,
             InvalidValue or MissingParameter
-                => NamesContactField(answer.Root) ? InternetBsFailure.Contact : InternetBsFailure.Input,
+                => NamesContactField(answer.Root) ? InternetBsFailure.ContactInvalid : InternetBsFailure.InvalidRequest,
             TransferNotAvailable => InternetBsFailure.TransferNotAllowed,
             AlreadyExists => InternetBsFailure.AlreadyExists,
             DoesNotExist or RecordNotFound => InternetBsFailure.Missing,
@@ -53,7 +53,7 @@ internal static class InternetBsErrors
     private static bool NamesContactField(System.Text.Json.JsonElement root)
     {
         // The prefix match ignores case, so Registrant_Email and registrant_email both count. With
-        // no details array the refusal is Input.
+        // no details array the refusal is InvalidRequest.
         return InternetBsAnswer.Member(root, "details", System.Text.Json.JsonValueKind.Array) is { } details
             && details.EnumerateArray()
                 .Select(detail => InternetBsAnswer.Text(detail, "field") ?? string.Empty)
