@@ -61,7 +61,7 @@ public sealed class InternetBsStandIn : HttpMessageHandler
 
     public string Currency { get; } = "USD";
 
-    public decimal Balance { get; set; } = 250m;
+    public decimal Balance { get; } = 250m;
 
     /// <summary>Prices by TLD, operation (registration, renewal, transfer) and years.</summary>
     public Dictionary<string, Dictionary<string, Dictionary<int, decimal>>> Prices { get; } = new()
