@@ -311,7 +311,12 @@ public sealed class JobTests
         var result = await _panel.Plugin.TestConnectionAsync(new(_panel.Connection), Ct);
         var denied = await wrong.Plugin.TestConnectionAsync(new(wrong.Connection), Ct);
         var incomplete = await _panel.Plugin.TestConnectionAsync(new(_panel.Connection with { ApiKey = null }), Ct);
+        var hosts = new List<string>();
+        _panel.Script = (request, _) => { hosts.Add(request.RequestUri!.Host); return Task.FromResult<HttpResponseMessage?>(null); };
+        await _panel.Plugin.TestConnectionAsync(new(_panel.Connection), Ct);
+        await _panel.Plugin.TestConnectionAsync(new(_panel.Connection with { TestMode = false }), Ct);
 
+        Assert.Equal(["testapi.internet.bs", "api.internet.bs"], hosts);
         Assert.Equal(PanelConnectionOutcome.Connected, result.Outcome);
         Assert.Equal(PanelConnectionOutcome.AccessDenied, denied.Outcome);
         Assert.Equal(PanelConnectionOutcome.IncompleteConfiguration, incomplete.Outcome);
