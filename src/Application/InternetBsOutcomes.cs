@@ -5,7 +5,7 @@ using Hostpanel.Sdk.Plugins.Results;
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Application;
 
 /// <summary>
-///     The §6.4 error taxonomy mapped onto the port result contract (SPEC §6.4, §2.2.3.6.1) -- the single authority for
+///     The error taxonomy mapped onto the port result contract -- the single authority for
 ///     what a 4xx means per operation family. Each operation supplies only the refusal its "parameters were not
 ///     understood" failure names; every other outcome is judged here, so an operation body owns no outcome logic of
 ///     its own.

@@ -12,7 +12,7 @@ using Microsoft.Extensions.Logging;
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Application;
 
 /// <summary>
-///     The Internet.bs domain-registrar connector (SPEC §2.2.3).
+///     The Internet.bs domain-registrar connector.
 ///     <para>
 ///         A one-class composition root: it wires the registrar provider base to one shared API client and hands
 ///         each port to the matching cluster of operations -- orders, settings, DNS, email forwarding and the
@@ -78,7 +78,7 @@ public sealed class InternetBsRegistrarPlugin :
         _account = new InternetBsAccountOperations(client, logger);
     }
 
-    // --- IRegistrarPlugin (SPEC §2.2.3.1) ---
+    // --- IRegistrarPlugin ---
 
     /// <inheritdoc />
     public Task<ValueResult<RegistrarAvailability, RegistrarRefusalReason>> CheckAvailabilityAsync(
@@ -124,7 +124,7 @@ public sealed class InternetBsRegistrarPlugin :
         return _orders.CancelTransferAsync(context, ct);
     }
 
-    // --- IRegistrarOperationsPlugin (SPEC §2.2.3.4) ---
+    // --- IRegistrarOperationsPlugin ---
 
     /// <inheritdoc />
     public Task<OperationResult<RegistrarRefusalReason>> InitiateOutgoingTransferAsync(
@@ -218,7 +218,7 @@ public sealed class InternetBsRegistrarPlugin :
         return _orders.GetTldPricingAsync(context, ct);
     }
 
-    // --- IRegistrarEmailForwardingPlugin (SPEC §2.2.3.5) ---
+    // --- IRegistrarEmailForwardingPlugin ---
 
     /// <inheritdoc />
     public Task<OperationResult<RegistrarRefusalReason>> SetEmailForwardingAsync(RegistrarFlagContext context,
@@ -250,7 +250,7 @@ public sealed class InternetBsRegistrarPlugin :
         return _forwarding.DeleteEmailForwardingRuleAsync(context, ct);
     }
 
-    // --- shared connection golden path ---
+    // --- the connection test, shared with the health probe ---
 
     /// <inheritdoc />
     public Task<PanelConnectionTestResult> TestConnectionAsync(RegistrarTestConnectionContext context,
@@ -262,7 +262,7 @@ public sealed class InternetBsRegistrarPlugin :
     }
 
     /// <summary>
-    ///     SPEC §2.13 -- the single typed health probe: the cheap authenticated account check this connector already owns.
+    ///     The single typed health probe: the cheap authenticated account check this connector already owns.
     /// </summary>
     public async Task<PluginStatusReport> GetStatusAsync(CancellationToken ct)
     {
