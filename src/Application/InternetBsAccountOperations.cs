@@ -1,23 +1,20 @@
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Provisioning;
+using Hostpanel.Sdk.Plugins.Registrar;
 using Renrelia.Hostpanel.Plugins.InternetBs.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.InternetBs.Domain;
+using Renrelia.Hostpanel.Plugins.InternetBs.Domain.Enums;
 using Microsoft.Extensions.Logging;
-using DomainInternetBsConnection = Renrelia.Hostpanel.Plugins.InternetBs.Domain.InternetBsConnection;
-using DomainInternetBsFailure = Renrelia.Hostpanel.Plugins.InternetBs.Domain.Enums.InternetBsFailure;
-using SdkPanelConnectionOutcome = Hostpanel.Sdk.Plugins.Enums.PanelConnectionOutcome;
-using SdkRegistrarTestConnectionContext = Hostpanel.Sdk.Plugins.Registrar.RegistrarTestConnectionContext;
-using SystemThreadingCancellationToken = System.Threading.CancellationToken;
 
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Application;
 internal sealed class InternetBsAccountOperations(IInternetBsApi api, ILogger logger)
 {
-    public async Task<PanelConnectionTestResult> TestConnectionAsync(SdkRegistrarTestConnectionContext context, SystemThreadingCancellationToken ct)
+    public async Task<PanelConnectionTestResult> TestConnectionAsync(RegistrarTestConnectionContext context, CancellationToken ct)
     {
-        var connection = DomainInternetBsConnection.TryCreate(context.Connection);
+        var connection = InternetBsConnection.TryCreate(context.Connection);
         // Settings that cannot form a connection are reported as incomplete configuration without
         // calling Internet.bs.
-        if (connection is null) return PanelConnectionTestResult.Failed(SdkPanelConnectionOutcome.IncompleteConfiguration);
+        if (connection is null) return PanelConnectionTestResult.Failed(PanelConnectionOutcome.IncompleteConfiguration);
         try
         {
             // A null failure means the probe succeeded. Only access denied gets its own outcome,
@@ -25,8 +22,8 @@ internal sealed class InternetBsAccountOperations(IInternetBsApi api, ILogger lo
             return (await api.ProbeAsync(connection, ct)).Failure switch
             {
                 null => PanelConnectionTestResult.Connected(),
-                DomainInternetBsFailure.AccessDenied => PanelConnectionTestResult.Failed(SdkPanelConnectionOutcome.AccessDenied),
-                _ => PanelConnectionTestResult.Failed(SdkPanelConnectionOutcome.UnableToConnect)
+                InternetBsFailure.AccessDenied => PanelConnectionTestResult.Failed(PanelConnectionOutcome.AccessDenied),
+                _ => PanelConnectionTestResult.Failed(PanelConnectionOutcome.UnableToConnect)
             };
         }
         catch (Exception exception) when (exception is InternetBsUnavailableException or InternetBsUnexpectedReplyException)
@@ -34,7 +31,7 @@ internal sealed class InternetBsAccountOperations(IInternetBsApi api, ILogger lo
             // Only the exception type name is logged, not its message or stack trace.
             logger.LogWarning("The Internet.bs connection test failed with {ExceptionType}.", exception.GetType().Name);
             // Any other exception is not caught here and reaches the caller.
-            return PanelConnectionTestResult.Failed(SdkPanelConnectionOutcome.UnableToConnect);
+            return PanelConnectionTestResult.Failed(PanelConnectionOutcome.UnableToConnect);
         }
     }
 }
