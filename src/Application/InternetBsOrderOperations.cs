@@ -103,7 +103,7 @@ internal sealed class InternetBsOrderOperations
 
         // The term is checked before any registrar call, so an order outside 1 to 10 years costs
         // no request.
-        if (context.Years is < 1 or > 10)
+        if (context.Years is < InternetBsLimits.MinYears or > InternetBsLimits.MaxYears)
         {
             return Refused(RegistrarRefusalReason.OrderFailed);
         }
@@ -186,7 +186,7 @@ internal sealed class InternetBsOrderOperations
         }
 
         // A transfer extends the registration by exactly one year, so no other term is accepted.
-        if (context.Years != 1)
+        if (context.Years != InternetBsLimits.TransferYears)
         {
             return Refused(RegistrarRefusalReason.OrderFailed);
         }
@@ -244,7 +244,7 @@ internal sealed class InternetBsOrderOperations
     public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> RenewAsync(RegistrarRenewContext context, CancellationToken ct)
     {
         // Checked before the domain is loaded, so an out-of-range term costs no request.
-        if (context.Years is < 1 or > 10)
+        if (context.Years is < InternetBsLimits.MinYears or > InternetBsLimits.MaxYears)
         {
             return Refused(RegistrarRefusalReason.OrderFailed);
         }

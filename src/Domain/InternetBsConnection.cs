@@ -46,7 +46,7 @@ internal sealed record InternetBsConnection(string ApiKey, string Password, Uri 
     ///     request or end the HTTP field; such a credential is not of the shape
     ///     allowed.
     /// </summary>
-    private static bool IsCredential(string text) => text is { Length: >= 1 and <= 128 }
+    private static bool IsCredential(string text) => text is { Length: >= 1 and <= InternetBsLimits.MaxCredentialLength }
         && !text.Any(character => char.IsWhiteSpace(character) || char.IsControl(character));
 
     /// <summary>

@@ -31,7 +31,7 @@ internal sealed record InternetBsDomainName(string Name)
             candidate = candidate[..^1];
         }
 
-        if (candidate.Length > 253)
+        if (candidate.Length > InternetBsLimits.MaxNameLength)
         {
             return null;
         }
@@ -42,7 +42,7 @@ internal sealed record InternetBsDomainName(string Name)
     }
 
     private static bool IsLabel(string label)
-        => label.Length is >= 1 and <= 63
+        => label.Length is >= 1 and <= InternetBsLimits.MaxLabelLength
             && label[0] != '-'
             && label[^1] != '-'
             && label.All(IsLabelCharacter);

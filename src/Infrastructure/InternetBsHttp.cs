@@ -71,11 +71,10 @@ internal sealed class InternetBsHttp
                     (int)response.StatusCode);
             }
 
-            // The cap is 8 × 1024 × 1024 = 8,388,608 bytes; a longer body ends as OverLimit and
-            // becomes an unexpected reply.
+            // A body longer than the cap ends as OverLimit and becomes an unexpected reply.
             byte[] body = await _http.ReadBoundedAsync(
                 response,
-                8 * 1024 * 1024,
+                InternetBsLimits.MaxResponseBytes,
                 Remaining(started),
                 ct);
             // The body is decoded as UTF-8 whatever charset the response declares.
