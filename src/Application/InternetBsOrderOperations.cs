@@ -131,8 +131,8 @@ internal sealed class InternetBsOrderOperations
         // charged. Value is taken as non-null whenever Failure is null.
         if (held.Failure is null)
         {
-            await ApplyAutoRenewAsync(connection, held.Value!, context.AutoRenew, ct);
-            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(OrderOf(held.Value!));
+            await ApplyAutoRenewAsync(connection, held.Value, context.AutoRenew, ct);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(OrderOf(held.Value));
         }
 
         var registration = new InternetBsRegistration(name, context.Years, context.WhoisPrivacy, nameservers, contacts);
@@ -163,7 +163,7 @@ internal sealed class InternetBsOrderOperations
         }
 
         return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(
-            new RegistrarOrder(name.Name, reply.Value!.ExpiresAt, reply.Value.Pending));
+            new RegistrarOrder(name.Name, reply.Value.ExpiresAt, reply.Value.Pending));
     }
 
     public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> TransferAsync(RegistrarTransferContext context, CancellationToken ct)
@@ -208,7 +208,7 @@ internal sealed class InternetBsOrderOperations
         if (held.Failure is null)
         {
             // Already under this account: reported as done.
-            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(OrderOf(held.Value!));
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(OrderOf(held.Value));
         }
 
         // Only NotHeld lets the transfer go ahead; any other read failure is reported.
@@ -258,7 +258,7 @@ internal sealed class InternetBsOrderOperations
 
         // The loader supplies the connection and parsed name for the stored domain, so renewal
         // does not parse them again.
-        var (target, info) = loaded.Value!;
+        var (target, info) = loaded.Value;
 
         // A renewal whose expiry the registry already carries is reported as done, so a retry does not renew twice.
         if (context.CurrentExpiresAt is { } current)
@@ -284,7 +284,7 @@ internal sealed class InternetBsOrderOperations
 
         return reply.Failure is { } failure
             ? InternetBsOutcomes.ValueFailure<RegistrarOrder>(failure, RegistrarRefusalReason.OrderFailed)
-            : ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(new RegistrarOrder(target.Name.Name, reply.Value!.ExpiresAt, reply.Value.Pending));
+            : ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(new RegistrarOrder(target.Name.Name, reply.Value.ExpiresAt, reply.Value.Pending));
     }
 
     public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> CheckDomainActiveAsync(RegistrarDomainContext context, CancellationToken ct)
@@ -293,7 +293,7 @@ internal sealed class InternetBsOrderOperations
 
         return loaded.Failure is { } failure
             ? InternetBsOutcomes.ValueFailure<RegistrarOrder>(failure, RegistrarRefusalReason.OrderFailed)
-            : ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(OrderOf(loaded.Value!.Info));
+            : ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(OrderOf(loaded.Value.Info));
     }
 
     /// <summary>
@@ -307,7 +307,7 @@ internal sealed class InternetBsOrderOperations
             return InternetBsOutcomes.ActionFailure(loadFailure, RegistrarRefusalReason.OrderFailed);
         }
 
-        var (target, info) = loaded.Value!;
+        var (target, info) = loaded.Value;
 
         return info.State switch
         {

@@ -204,9 +204,7 @@ internal sealed class InternetBsApiClient(InternetBsHttp http, ILogger logger) :
     {
         var answer = await SendAsync(connection, "Domain/DnsRecord/List", DomainField(name), ct);
 
-        // The cast fixes T as the list interface this method returns; without it T would be
-        // inferred from the mapper's own result type.
-        return Read(answer, accepted => (IReadOnlyList<RegistrarDnsRecord>)InternetBsRecordMapper.Read(accepted, name));
+        return Read(answer, accepted => InternetBsRecordMapper.Read(accepted, name));
     }
 
     public Task<InternetBsReply> AddRecordAsync(
@@ -259,7 +257,7 @@ internal sealed class InternetBsApiClient(InternetBsHttp http, ILogger logger) :
 
         return Read(
             answer,
-            accepted => (IReadOnlyList<RegistrarEmailForwardingRule>)InternetBsForwardingReader.Read(accepted));
+            accepted => InternetBsForwardingReader.Read(accepted));
     }
 
     public Task<InternetBsReply> AddForwardAsync(
