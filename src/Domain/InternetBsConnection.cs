@@ -63,8 +63,6 @@ internal sealed record InternetBsConnection(string ApiKey, string Password, Uri 
         // The standard address is always returned in place of the given one, so the letter case or
         // form of the configured text never reaches a request.
         var standard = new Uri(Uri.UriSchemeHttps + Uri.SchemeDelimiter + host + "/");
-        // Host names are compared without regard to case.
-        const StringComparison Exact = StringComparison.OrdinalIgnoreCase;
 
         if (string.IsNullOrWhiteSpace(apiUrl))
         {
@@ -78,7 +76,8 @@ internal sealed record InternetBsConnection(string ApiKey, string Password, Uri 
             && given.AbsolutePath == "/"
             && given.Query.Length == 0
             && given.Fragment.Length == 0
-            && string.Equals(given.Host, host, Exact)
+            // Host names are compared without regard to case.
+            && string.Equals(given.Host, host, StringComparison.OrdinalIgnoreCase)
                 ? standard
                 : null;
     }
