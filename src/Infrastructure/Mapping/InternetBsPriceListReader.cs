@@ -38,7 +38,7 @@ internal static class InternetBsPriceListReader
 
         foreach (var row in product.EnumerateArray())
         {
-            var wanted = InternetBsAnswer.Text(row, "type");
+            var type = InternetBsAnswer.Text(row, "type");
             var operation = InternetBsAnswer.Text(row, "operation") switch
             {
                 "registration" => register,
@@ -49,7 +49,7 @@ internal static class InternetBsPriceListReader
 
             // Other operations and types that are not TLDs are skipped before their periods are
             // parsed. A malformed price in such a row therefore never fails the answer.
-            if (operation is null || TldOf(wanted) is not { } tld)
+            if (operation is null || TldOf(type) is not { } tld)
             {
                 continue;
             }
