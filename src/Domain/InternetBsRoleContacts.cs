@@ -1,5 +1,4 @@
 using Hostpanel.Sdk.Plugins.Registrar;
-using Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 internal sealed record InternetBsRoleContacts(RegistrarContact Registrant, RegistrarContact Admin, RegistrarContact Technical, RegistrarContact Billing)

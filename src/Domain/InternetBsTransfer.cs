@@ -1,5 +1,4 @@
 using System.Text;
-using Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 internal sealed record InternetBsTransfer(InternetBsDomainName Name, string AuthCode, bool Private, InternetBsRoleContacts Contacts)

@@ -1,5 +1,4 @@
 using Renrelia.Hostpanel.Plugins.InternetBs.Domain.Enums;
-using Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.InternetBs.Domain;
 /// Thrown when Internet.bs gives no usable answer and the result of the command is not known.
