@@ -17,7 +17,7 @@ internal static class InternetBsOrderReader
     ///     available and not premium; a premium name and an unavailable one are taken,
     ///     each with its reason. A name published as premium is told from the price.
     /// </summary>
-    /// <exception cref="RegistrarServiceFailureException">
+    /// <exception cref="InternetBsUnexpectedReplyException">
     ///     The availability status of the answer is not one the endpoint announces.
     /// </exception>
     public static RegistrarAvailability Availability(InternetBsAnswer answer)
@@ -44,7 +44,7 @@ internal static class InternetBsOrderReader
     /// </summary>
     /// <param name="answer">A successful or pending answer.</param>
     /// <param name="expiryMember">The name of the member that holds the expiry date.</param>
-    /// <exception cref="RegistrarServiceFailureException">
+    /// <exception cref="InternetBsUnexpectedReplyException">
     ///     The order status is neither success nor pending.
     /// </exception>
     public static InternetBsReceipt Receipt(InternetBsAnswer answer, string expiryMember)

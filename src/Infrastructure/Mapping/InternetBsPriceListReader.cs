@@ -20,10 +20,10 @@ internal static class InternetBsPriceListReader
     ///     entry that is not a price marks the answer of the wrong shape. A TLD is
     ///     listed when at least one of its operations carries a price.
     /// </summary>
-    /// <exception cref="RegistrarServiceFailureException">
+    /// <exception cref="InternetBsUnexpectedReplyException">
     ///     There is no currency or no product member, or a price is not a number.
     /// </exception>
-    /// <seealso cref="InternetBsEndpoints.PriceList" />
+    /// <seealso cref="Configuration.InternetBsCommands.PriceList" />
     public static IReadOnlyList<RegistrarTldPricing> Read(InternetBsAnswer answer)
     {
         // The single currency of the answer is applied to every TLD listed.
